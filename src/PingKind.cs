@@ -9,5 +9,6 @@ internal enum PingKind
     Trader,
     Player,
     Structure,
-    Portal
+    Portal,
+    Spawner
 }

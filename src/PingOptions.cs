@@ -241,3 +241,18 @@ internal static class MapDoubleClickPatch
         return !PingOptions.MouseOverMapBox();
     }
 }
+
+/// <summary>
+/// A click on a mark on the open map keeps it, or lets a kept one fade. It runs after the
+/// box's patch, so a click on the box stays the box's.
+/// </summary>
+[HarmonyLib.HarmonyPatch(typeof(Minimap), "OnMapLeftClick")]
+[HarmonyLib.HarmonyPriority(HarmonyLib.Priority.Low)]
+internal static class MapKeepClickPatch
+{
+    static bool Prefix(Minimap __instance, bool __runOriginal)
+    {
+        // Returning false skips the map's own handler when a mark was kept or let go.
+        return __runOriginal && !Marks.ToggleAtClick(__instance);
+    }
+}
