@@ -9,7 +9,7 @@ using UnityEngine.Audio;
 
 public class Minimap : MonoBehaviour
 {
-    public enum PinType { Icon0, Icon1, Icon2, Icon3, Icon4, Death, Bed, Shout, None, Boss, Player, Ping }
+    public enum PinType { Icon0, Icon1, Icon2, Icon3, Icon4 }
 
     public class PinData
     {
@@ -17,7 +17,7 @@ public class Minimap : MonoBehaviour
         public PinType m_type;
         public Vector3 m_pos;
         public Sprite m_icon;
-        public bool m_save, m_checked, m_doubleSize;
+        public bool m_doubleSize;
     }
 
     public class SpriteData
@@ -36,8 +36,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_name = name, m_save = save, m_checked = isChecked,
-            m_icon = m_icons.Find(s => s.m_name == type)?.m_icon };
+        var pin = new PinData { m_pos = pos, m_type = type, m_name = name, m_icon = m_icons.Find(s => s.m_name == type)?.m_icon };
         m_pins.Add(pin);
         return pin;
     }

@@ -31,8 +31,7 @@ public static class World
         return c;
     }
 
-    /// <summary>The object spawned last.</summary>
-    public static ZDO Last { get; private set; }
+    static ZDO _last;
     static long _peers;
 
     public static void Start(Assembly plugin)
@@ -78,7 +77,7 @@ public static class World
     {
         if (!Prefabs.TryGetValue(prefab, out var make)) throw new ArgumentException("No such prefab: " + prefab);
         var at = new Vector3(x, 0f, z);
-        var zdo = Last = ZDOMan.instance.CreateNewZDO(at, ZNetScene.Hash(prefab));
+        var zdo = _last = ZDOMan.instance.CreateNewZDO(at, ZNetScene.Hash(prefab));
         zdo.Set(ZDOVars.s_tamed, tamed);
         zdo.Set(ZDOVars.s_dead, dead);
         zdo.Set(ZDOVars.s_tag, name);
@@ -100,7 +99,7 @@ public static class World
     }
 
     /// <summary>The last spawned object gets kb kilobytes of stored data.</summary>
-    public static void Store(int kb) => ZDOExtraData.Set(Last.m_uid, ZDOVars.s_items, new byte[kb * 1024]);
+    public static void Store(int kb) => ZDOExtraData.Set(_last.m_uid, ZDOVars.s_items, new byte[kb * 1024]);
 
     /// <summary>The item into the local player's inventory and right hand; false when there is no such item.</summary>
     public static bool Give(string item)

@@ -8,14 +8,7 @@ namespace Jotunn.Configs
 {
     public class RequirementConfig
     {
-        public string Item;
-        public int Amount;
-
-        public RequirementConfig(string item, int amount)
-        {
-            Item = item;
-            Amount = amount;
-        }
+        public RequirementConfig(string item, int amount) { }
     }
 
     public class ItemConfig

@@ -32,14 +32,7 @@ public class GUIStyle
     public RectOffset padding = new();
 
     public GUIStyle() { }
-    public GUIStyle(GUIStyle other)
-    {
-        fontStyle = other.fontStyle;
-        alignment = other.alignment;
-        richText = other.richText;
-        wordWrap = other.wordWrap;
-        fontSize = other.fontSize;
-    }
+    public GUIStyle(GUIStyle other) { }
 }
 
 public class GUISkin
