@@ -132,6 +132,7 @@ namespace PingHeim
             RemovePin(rec);                       // the map rebuilds it, with or without the "(kept)" label
 
             _placesDirty = true;                  // kept marks stay across logging out
+            _nextSave = 0f;                       // saved on the next Tick, before you can log out
             Player.m_localPlayer?.Message(MessageHud.MessageType.TopLeft,
                 rec.Pinned ? "Kept on your map. Click it again to let it fade." : $"It will fade in {PingHeimPlugin.DotMinutes.Value:0.#} minutes.");
             return true;
@@ -219,8 +220,8 @@ namespace PingHeim
             // Tells the map to redraw its pins.
             if (changed) map.m_pinUpdateRequired = true;
 
-            // Saves at most every 2 seconds. The dirty flag stays set while there is no player, so
-            // the save is not lost.
+            // Saves at most every 2 seconds, but at once after a click keeps a mark or lets one go.
+            // The dirty flag stays set while there is no player, so the save is not lost.
             if (_placesDirty && Time.time >= _nextSave && p != null)
             {
                 _nextSave = Time.time + 2f;
