@@ -409,11 +409,11 @@ namespace PingHeim
                 Ellipse(u, v, 0.82f, 0.60f, 0.09f, 0.12f));
 
             // A round head above a disc cut off flat at the top for the shoulders.
-            float door = Ellipse(u, v, 0.50f, 0.68f, 0.19f, 0.19f);
+            float headDisc = Ellipse(u, v, 0.50f, 0.68f, 0.19f, 0.19f);
             // Max with v - 0.43 keeps only the part of the disc below v = 0.43, giving the flat
             // top.
-            float roof = Mathf.Max(Ellipse(u, v, 0.5f, 0.12f, 0.36f, 0.36f), (v - 0.43f));
-            return Mathf.Min(door, roof);
+            float shoulders = Mathf.Max(Ellipse(u, v, 0.5f, 0.12f, 0.36f, 0.36f), (v - 0.43f));
+            return Mathf.Min(headDisc, shoulders);
         }
 
         private static Sprite MakeSprite(Color fill, bool paw, float scale, bool skull = false)
