@@ -51,8 +51,8 @@ namespace PingHeim
             foreach (DictionaryEntry entry in dict)
             {
                 count++;
-                if (!(entry.Key is ZDOID id) || !(entry.Value is IEnumerable rows32)) continue;
-                foreach (object row in rows32)
+                if (!(entry.Key is ZDOID id) || !(entry.Value is IEnumerable objectRows)) continue;
+                foreach (object row in objectRows)
                 {
                     Type t = row.GetType();
                     // Rows are read through reflection because their type is only known at

@@ -167,11 +167,11 @@ internal static class Scanner
         }
 
         // A base is marked once, at the centre of the pieces that share a cell.
-        foreach (var (cell, sum_) in sum)
+        foreach (var (cell, cellSum) in sum)
         {
             // This is the mean position of the pieces. Three pieces summing to (30, 0, 60) give
             // (10, 0, 20).
-            var centre = sum_ / count[cell];
+            var centre = cellSum / count[cell];
             if (Marks.Add(PingKind.Structure, centre, "", cluster * 0.6f)) result.Structures++;
         }
 
